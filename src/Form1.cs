@@ -21,7 +21,7 @@ namespace LantaLin
                 ParallelDownload = true
             });
             downloader.DownloadProgressChanged += OnChunkDownloadProgressChanged;
-            await downloader.DownloadFileTaskAsync("https://downloads.example/releases/Launcher%20Setup%200.1.7.exe", Path.GetTempPath() + "\\GalratixUpdate.exe");
+            await downloader.DownloadFileTaskAsync(Environment.GetEnvironmentVariable("LANTALIN_UPDATE_URL") ?? "https://downloads.example/releases/Launcher%20Setup%200.1.7.exe", Path.GetTempPath() + "\\GalratixUpdate.exe");
 
             if (!File.Exists(Path.GetTempPath() + "\\GalratixUpdate.exe"))
             {
@@ -158,7 +158,7 @@ namespace LantaLin
                 value = (int)Math.Round(raw);
             }
 
-            value = Math.Clamp(value, 0, 100);
+            value = Math.Max(0, Math.Min(value, 100));
 
             // cheap throttle to avoid excessive UI updates
             var now = DateTime.UtcNow;
