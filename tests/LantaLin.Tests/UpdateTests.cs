@@ -72,9 +72,8 @@ namespace LantaLin.Tests
             }
 
             var log = Path.Combine(run.LocalAppData, "standin.log");
-            for (var i = 0; i < 100 && (File.Exists(log) ? File.ReadAllLines(log).Length : 0) < logLines; i++)
+            for (var i = 0; (run.Log = File.Exists(log) ? File.ReadAllLines(log) : new string[0]).Length < logLines && i < 100; i++)
                 Thread.Sleep(100);
-            run.Log = File.Exists(log) ? File.ReadAllLines(log) : new string[0];
             return run;
         }
 
