@@ -18,9 +18,11 @@ namespace LantaLin
             var downloader = new DownloadService(new DownloadConfiguration
             {
                 ChunkCount = 8,
-                ParallelDownload = true
+                ParallelDownload = true,
+                ClearPackageOnCompletionWithFailure = true
             });
             downloader.DownloadProgressChanged += OnChunkDownloadProgressChanged;
+            File.Delete(Path.GetTempPath() + "\\GalratixUpdate.exe");
             await downloader.DownloadFileTaskAsync(Environment.GetEnvironmentVariable("LANTALIN_UPDATE_URL") ?? "https://downloads.example/releases/Launcher%20Setup%200.1.7.exe", Path.GetTempPath() + "\\GalratixUpdate.exe");
 
             if (!File.Exists(Path.GetTempPath() + "\\GalratixUpdate.exe"))
@@ -56,7 +58,7 @@ namespace LantaLin
                     var psi = new ProcessStartInfo
                     {
                         FileName = Path.Combine(uninstallerPath, "Update.exe"),
-                        Arguments = "--uninstall " + uninstallerPath,
+                        Arguments = "--uninstall \"" + uninstallerPath + "\"",
                         UseShellExecute = false,
                         CreateNoWindow = true
                     };
@@ -72,6 +74,7 @@ namespace LantaLin
                     {
                         this.Invoke((Func<DialogResult>)(() =>
                         MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                        Environment.Exit(1);
                         return;
                     }
                 }
@@ -104,6 +107,7 @@ namespace LantaLin
                 {
                     this.Invoke((Func<DialogResult>)(() =>
                         MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                    Environment.Exit(1);
                     return;
                 }
 

@@ -1,7 +1,8 @@
 // Stand-in for the NuGet package Downloader, which no registry here serves: only the members
 // that LantaLin calls. It fetches the file in one stream through the framework's WebClient
-// (the configuration's ChunkCount and ParallelDownload are not used), raises progress as bytes arrive,
-// and on a failed download throws nothing and leaves no file behind.
+// (the configuration's ChunkCount and ParallelDownload are not used) and raises progress as bytes arrive.
+// A failed download (an error answer, or a body shorter than its Content-Length) throws nothing;
+// its file is deleted only when ClearPackageOnCompletionWithFailure is set.
 using System;
 using System.IO;
 using System.Net;
@@ -13,6 +14,7 @@ namespace Downloader
     {
         public int ChunkCount { get; set; }
         public bool ParallelDownload { get; set; }
+        public bool ClearPackageOnCompletionWithFailure { get; set; }
     }
 
     public class DownloadProgressChangedEventArgs : EventArgs
@@ -27,8 +29,11 @@ namespace Downloader
 
     public class DownloadService
     {
+        private readonly DownloadConfiguration _options;
+
         public DownloadService(DownloadConfiguration options)
         {
+            _options = options;
         }
 
         public event EventHandler<DownloadProgressChangedEventArgs> DownloadProgressChanged;
@@ -42,10 +47,13 @@ namespace Downloader
                 try
                 {
                     await client.DownloadFileTaskAsync(address, fileName);
+                    if (long.TryParse(client.ResponseHeaders[HttpResponseHeader.ContentLength], out var length) && new FileInfo(fileName).Length < length)
+                        throw new WebException("The download ended before its Content-Length.");
                 }
                 catch (WebException)
                 {
-                    File.Delete(fileName);
+                    if (_options.ClearPackageOnCompletionWithFailure)
+                        File.Delete(fileName);
                 }
             }
         }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using DownloadProgressChangedEventArgs = Downloader.DownloadProgressChangedEventArgs;
@@ -15,6 +16,7 @@ namespace LantaLin.Tests
     {
         private static readonly string Output = AppDomain.CurrentDomain.BaseDirectory;
         private static readonly string StandIn = Path.Combine(Output, "StandInProgram.exe");
+        private static readonly byte[] Installer = File.ReadAllBytes(StandIn), NotAProgram = Encoding.ASCII.GetBytes("not a program");
 
         private class Run
         {
@@ -23,17 +25,19 @@ namespace LantaLin.Tests
             public string[] Log;
         }
 
-        // Serves the stand-in's bytes (or a 404) on 127.0.0.1, runs LantaLin.exe as a user does in
+        // Places the previous version's uninstaller (none for null) and an installer left from an earlier
+        // run, serves the installer (a 404 for null) on 127.0.0.1, runs LantaLin.exe as a user does in
         // fresh HOME and TMPDIR folders, and reads the stand-in's log once it has logLines lines.
-        private static Run RunProgram(bool previousVersion, bool serve, bool answerDialog, int logLines)
+        private static Run RunProgram(byte[] uninstaller, byte[] installer, bool answerDialog, int logLines)
         {
             var home = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             var run = new Run { Temp = Path.Combine(home, "tmp"), LocalAppData = Path.Combine(home, ".local", "share") };
             Directory.CreateDirectory(run.Temp);
-            if (previousVersion)
+            File.WriteAllBytes(Path.Combine(run.Temp, "GalratixUpdate.exe"), NotAProgram);
+            if (uninstaller != null)
             {
                 Directory.CreateDirectory(Path.Combine(run.LocalAppData, "GalratixLauncher"));
-                File.Copy(StandIn, Path.Combine(run.LocalAppData, "GalratixLauncher", "Update.exe"));
+                File.WriteAllBytes(Path.Combine(run.LocalAppData, "GalratixLauncher", "Update.exe"), uninstaller);
             }
 
             var port = new TcpListener(IPAddress.Loopback, 0);
@@ -47,9 +51,8 @@ namespace LantaLin.Tests
                 listener.GetContextAsync().ContinueWith(request =>
                 {
                     var response = request.Result.Response;
-                    var bytes = File.ReadAllBytes(StandIn);
-                    if (serve)
-                        response.OutputStream.Write(bytes, 0, bytes.Length);
+                    if (installer != null)
+                        response.OutputStream.Write(installer, 0, installer.Length);
                     else
                         response.StatusCode = 404;
                     response.Close();
@@ -85,10 +88,10 @@ namespace LantaLin.Tests
             File.Copy("/bin/sleep", sleep);
             using (var launcher = Process.Start(sleep, "60"))
             {
-                var run = RunProgram(previousVersion: true, serve: true, answerDialog: false, logLines: 3);
+                var run = RunProgram(Installer, Installer, answerDialog: false, logLines: 3);
 
                 Assert.Equal(0, run.ExitCode);
-                Assert.Equal(File.ReadAllBytes(StandIn), File.ReadAllBytes(Path.Combine(run.Temp, "GalratixUpdate.exe")));
+                Assert.Equal(Installer, File.ReadAllBytes(Path.Combine(run.Temp, "GalratixUpdate.exe")));
                 Assert.True(launcher.WaitForExit(5000));
                 var uninstallFolder = Path.Combine(run.LocalAppData, "GalratixLauncher");
                 Assert.Equal(3, run.Log.Length);
@@ -101,7 +104,7 @@ namespace LantaLin.Tests
         [Fact]
         public void UpdateWithoutAPreviousVersionStillInstallsAndStartsTheLauncher()
         {
-            var run = RunProgram(previousVersion: false, serve: true, answerDialog: false, logLines: 2);
+            var run = RunProgram(null, Installer, answerDialog: false, logLines: 2);
 
             Assert.Equal(0, run.ExitCode);
             Assert.Equal(2, run.Log.Length);
@@ -112,10 +115,21 @@ namespace LantaLin.Tests
         [Fact]
         public void FailedDownloadShowsTheErrorAndExitsWithOne()
         {
-            var run = RunProgram(previousVersion: true, serve: false, answerDialog: true, logLines: 0);
+            var run = RunProgram(Installer, null, answerDialog: true, logLines: 0);
 
             Assert.Equal(1, run.ExitCode);
             Assert.Empty(Directory.GetFiles(run.Temp));
+            Assert.Empty(run.Log);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void AnUninstallerOrInstallerThatCannotStartShowsTheErrorAndExitsWithOne(bool uninstaller)
+        {
+            var run = RunProgram(uninstaller ? NotAProgram : null, uninstaller ? Installer : NotAProgram, answerDialog: true, logLines: 0);
+
+            Assert.Equal(1, run.ExitCode);
             Assert.Empty(run.Log);
         }
 
