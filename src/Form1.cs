@@ -72,8 +72,8 @@ namespace LantaLin
                     }
                     catch (Exception ex)
                     {
-                        this.Invoke((Func<DialogResult>)(() =>
-                        MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                        this.Invoke(() =>
+                        MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error));
                         Environment.Exit(1);
                         return;
                     }
@@ -93,7 +93,7 @@ namespace LantaLin
 
                 var newpsi = new ProcessStartInfo()
                 {
-                    FileName = @Path.GetTempPath() + "\\GalratixUpdate.exe",
+                    FileName = Path.GetTempPath() + "\\GalratixUpdate.exe",
                     Arguments = "/S",
                     UseShellExecute = false,
                     CreateNoWindow = true,
@@ -105,8 +105,8 @@ namespace LantaLin
                 }
                 catch (Exception ex)
                 {
-                    this.Invoke((Func<DialogResult>)(() =>
-                        MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error)));
+                    this.Invoke(() =>
+                        MessageBox.Show($"Something went wrong while installing the update:\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error));
                     Environment.Exit(1);
                     return;
                 }
