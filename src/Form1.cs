@@ -21,7 +21,7 @@ namespace LantaLin
                 ParallelDownload = true,
                 ClearPackageOnCompletionWithFailure = true
             });
-            downloader.DownloadProgressChanged += OnChunkDownloadProgressChanged;
+            downloader.DownloadProgressChanged += OnDownloadProgressChanged;
             File.Delete(Path.GetTempPath() + "\\GalratixUpdate.exe");
             await downloader.DownloadFileTaskAsync(Environment.GetEnvironmentVariable("LANTALIN_UPDATE_URL") ?? "https://downloads.example/releases/Launcher%20Setup%200.1.7.exe", Path.GetTempPath() + "\\GalratixUpdate.exe");
 
@@ -146,7 +146,7 @@ namespace LantaLin
             });
         }
 
-        private void OnChunkDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        private void OnDownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {
             // DownloadProgressChangedEventHandler runs in another thread (Async) not in UI thread
             double raw = e.ProgressPercentage;

@@ -145,15 +145,15 @@ namespace LantaLin.Tests
             using (var form = new Form1())
             {
                 var label = Member<Label>(form, "download_progress_label");
-                Call(form, "OnChunkDownloadProgressChanged", new DownloadProgressChangedEventArgs(50));
+                Call(form, "OnDownloadProgressChanged", new DownloadProgressChangedEventArgs(50));
                 Assert.Equal("Starting download...", label.Text);
 
-                Call(form, "OnChunkDownloadProgressChanged", new DownloadProgressChangedEventArgs(95));
+                Call(form, "OnDownloadProgressChanged", new DownloadProgressChangedEventArgs(95));
                 Assert.Equal(95, Member<ProgressBar>(form, "download_progress_bar").Value);
                 Assert.Equal(31, Member<ProgressBar>(form, "total_progress_bar").Value);
                 Assert.Equal("Downloading... 95%", label.Text);
 
-                Call(form, "OnChunkDownloadProgressChanged", new DownloadProgressChangedEventArgs(100));
+                Call(form, "OnDownloadProgressChanged", new DownloadProgressChangedEventArgs(100));
                 Assert.Equal("Verifying file...", label.Text);
             }
         }
